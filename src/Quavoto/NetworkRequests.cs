@@ -17,7 +17,7 @@ namespace Quavoto
         /// <summary>
         /// Callers cannot await this method. The outcome arrives only through the callbacks.
         /// </summary>
-        public static async void GetRequest(string requestUrl, Action<object> OnRequestSuccess, Action OnRequestFailed = null)
+        public static async void GetRequest(string requestUrl, Action<string> OnRequestSuccess, Action OnRequestFailed = null)
         {
             try
             {
