@@ -149,6 +149,18 @@ namespace Quavoto.Tests
         }
 
         [Fact]
+        public void AboutAndShowDebugOpenTheirWindows()
+        {
+            RegistryManager.SetValue("userName", "Test User");
+            tray.SwitchFormUserDashboard();
+            Debugger.Log("-- marker --");
+            foreach (string option in new[] { "About", "Show debug" })
+                notifyIcon.ContextMenuStrip.Items.Cast<ToolStripItem>().First(item => item.Text == option).PerformClick();
+            Assert.Contains(Consts.APP_VERSION, Open<AboutPopup>().Controls[0].Text);
+            Assert.Contains(Application.OpenForms.Cast<Form>(), form => form.Controls[0].Text.Contains("-- marker --"));
+        }
+
+        [Fact]
         public void PrivateTimeFromTrayAndDashboardStaysInStep()
         {
             RegistryManager.SetValue("userName", "Test User");
