@@ -21,10 +21,10 @@ namespace Quavoto
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 // Send a GET request to the specified URL
 
-                HttpResponseMessage response = await httpClient.GetAsync($"{requestUrl}");
+                using HttpResponseMessage response = await httpClient.GetAsync($"{requestUrl}");
                 // Get the response content
 
                 string content = response.Content.ReadAsStringAsync().Result;
@@ -54,7 +54,7 @@ namespace Quavoto
         {
             try
             {
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
 
                 string jsonData = JsonConvert.SerializeObject(requestData.data);
 
@@ -64,7 +64,7 @@ namespace Quavoto
                     httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", requestData.token);
                 }
                 var content = new StringContent(jsonData, Encoding.UTF8, "application/json");
-                var response = await httpClient.PostAsync(requestData.url, content);
+                using var response = await httpClient.PostAsync(requestData.url, content);
 
                 var contentString = response.Content.ReadAsStringAsync().Result;
                 // A body that is not a JSON object throws here, so it is reported as a failure
@@ -105,7 +105,7 @@ namespace Quavoto
 
                 // Remove 'www'
                 if (host.StartsWith("www.", StringComparison.OrdinalIgnoreCase))
-                    host = host.Replace("www.", "");
+                    host = host.Substring(4);
 
                 if (CheckValidUrl(host))
                     return host;
