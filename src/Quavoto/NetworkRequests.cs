@@ -24,7 +24,7 @@ namespace Quavoto
                 using HttpClient httpClient = new HttpClient();
                 // Send a GET request to the specified URL
 
-                using HttpResponseMessage response = await httpClient.GetAsync($"{requestUrl}");
+                using HttpResponseMessage response = await httpClient.GetAsync(requestUrl);
                 // Get the response content
 
                 string content = response.Content.ReadAsStringAsync().Result;
