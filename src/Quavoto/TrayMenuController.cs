@@ -224,7 +224,7 @@ namespace Quavoto
         /// <summary>
         /// Left click opens the web portal when signed in, otherwise the login form.
         /// </summary>
-        private void OnNotifiyIconLeftMouseClick(object sender, MouseEventArgs e)
+        private void OnNotifyIconLeftMouseClick(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
@@ -340,7 +340,7 @@ namespace Quavoto
             this.notifyIcon.Icon = ((Icon)(resources.GetObject("notifyIcon.Icon")));
             this.notifyIcon.Text = "Quavoto App";
             this.notifyIcon.Visible = true;
-            this.notifyIcon.MouseClick += new MouseEventHandler(this.OnNotifiyIconLeftMouseClick);
+            this.notifyIcon.MouseClick += new MouseEventHandler(this.OnNotifyIconLeftMouseClick);
 
             this.ClientSize = new Size(288, 250);
             this.Icon = ((Icon)(resources.GetObject("$this.Icon")));
