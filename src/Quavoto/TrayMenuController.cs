@@ -129,12 +129,11 @@ namespace Quavoto
             if (!this.privateTimeEnabled)
             {
                 this.StopLogging(false);
-                message = "Private time started";
+                message = Consts.EVENT_NAMES.PRIVATE_TIME_START;
                 this.privateTimeEnabled = true;
 
-                // 30 * 60 * 1000 = 1,800,000 ms, a reminder every 30 minutes. A new timer is
-                // created each time private time starts.
-                this._privateTimeReminderTimer = ApplicationContainer.SetNewTimer(this.DisplayPrivateTimeReminder, 30 * 60 * 1000, true);
+                // A reminder every 30 minutes. A new timer is created each time private time starts.
+                this._privateTimeReminderTimer = ApplicationContainer.SetNewTimer(this.DisplayPrivateTimeReminder, Consts.PRIVATE_TIME_REMINDER, true);
                 this._privateTimeReminderTimer.Start();
 
                 this.ChangeTrayIcon("grey");
@@ -142,7 +141,7 @@ namespace Quavoto
             else
             {
                 this.StartLogging();
-                message = "Private time stopped";
+                message = Consts.EVENT_NAMES.PRIVATE_TIME_STOP;
                 this.privateTimeEnabled = false;
 
                 // privateTimeEnabled only becomes true together with creating this timer, so it is
@@ -155,7 +154,7 @@ namespace Quavoto
             this.ChangePrivateTimeSwitchState();
 
             LogEventModel logEvent = new LogEventModel();
-            logEvent.SetLogEventModel(message, "Quavoto APP", null);
+            logEvent.SetLogEventModel(message, Consts.APP_TITLE, null);
             DataBase.InsertEvents(logEvent);
         }
 
@@ -190,7 +189,7 @@ namespace Quavoto
             if (addLogOutEvent)
             {
                 LogEventModel logEvent = new LogEventModel();
-                logEvent.SetLogEventModel("Logout", "Quavoto APP", null);
+                logEvent.SetLogEventModel(Consts.EVENT_NAMES.LOGOUT, Consts.APP_TITLE, null);
                 DataBase.InsertEvents(logEvent);
             }
 
