@@ -153,9 +153,7 @@ namespace Quavoto
 
             this.ChangePrivateTimeSwitchState();
 
-            LogEventModel logEvent = new LogEventModel();
-            logEvent.SetLogEventModel(message, Consts.APP_TITLE, null);
-            DataBase.InsertEvents(logEvent);
+            ApplicationContainer.RecordEvent(message);
         }
 
         private void LogWorkOption(object sender = null, EventArgs e = null)
@@ -188,9 +186,7 @@ namespace Quavoto
             // Inserted before GetSavedEvents so the Logout event is part of the uploaded batch.
             if (addLogOutEvent)
             {
-                LogEventModel logEvent = new LogEventModel();
-                logEvent.SetLogEventModel(Consts.EVENT_NAMES.LOGOUT, Consts.APP_TITLE, null);
-                DataBase.InsertEvents(logEvent);
+                ApplicationContainer.RecordEvent(Consts.EVENT_NAMES.LOGOUT);
             }
 
             this.StopLogging(true);
